@@ -14,7 +14,7 @@ namespace ReportReaderStarter
         {
             try
             {
-                using (TextWriter tw = File.CreateText(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\ReportReaderStart.log"))
+                using (TextWriter tw = File.CreateText(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "ReportReaderStart.log")))
                 {
                     tw.Write(DateTime.Now.ToString() + "\n");
                 }
@@ -286,7 +286,7 @@ namespace ReportReaderStarter
 
         private static String getDllInfo(String dllName, out bool useNewReportReader)
         {
-            String gacBasePath = Environment.GetEnvironmentVariable("windir") + @"\assembly\GAC_MSIL\" + dllName + @"\";
+            String gacBasePath = Path.Combine("" + Environment.GetEnvironmentVariable("windir"), "assembly", "GAC_MSIL", dllName);
             String result = null;
             int[] version = { -1, -1, -1 };
             List<String> gacVersions = new List<String>();
@@ -297,7 +297,7 @@ namespace ReportReaderStarter
             catch (IOException)
             {
             }
-            gacBasePath = Environment.GetEnvironmentVariable("windir") + @"\assembly\GAC\" + dllName + @"\";
+            gacBasePath = Path.Combine("" + Environment.GetEnvironmentVariable("windir"), "assembly", "GAC", dllName);
             try
             {
                 gacVersions.AddRange(Directory.GetDirectories(gacBasePath));
@@ -308,7 +308,7 @@ namespace ReportReaderStarter
 
             foreach (String versionPath in gacVersions)
             {
-                String subfolderstr = versionPath.Substring(versionPath.LastIndexOf("\\") + 1);
+                String subfolderstr = Path.GetFileName(versionPath);
                 Match v = Regex.Match(versionPath, @"(\d+)\.(\d+)\.(\d+)\.(\d+)"); // we need the different parts individually
                 int vMajor = short.Parse(v.Groups[1].Value);
                 int vMinor = short.Parse(v.Groups[2].Value);
@@ -340,7 +340,7 @@ namespace ReportReaderStarter
                 string message = "Could not find required DLL version for " + dllName + ":\n" + "Only found " + x + "." + y + "." + z + "\n";
                 try
                 {
-                    using (StreamWriter w = File.AppendText(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\ReportReaderStart.log"))
+                    using (StreamWriter w = File.AppendText(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "ReportReaderStart.log")))
                     {
                         w.Write(message);
                     }
@@ -469,7 +469,7 @@ namespace ReportReaderStarter
                 "  </runtime>\n" +
                 "</configuration>";
             try{
-                using (TextWriter tw = File.CreateText(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\ReportReaderNET.exe.config"))
+                using (TextWriter tw = File.CreateText(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "ReportReaderNET.exe.config")))
                 {
                     tw.Write(result);
                 }
