@@ -26,28 +26,28 @@ namespace ReportReaderStarter
             try
             {
                 bool useNewReportReader = false;
-                bool inputCheck = true;
+                bool useNETReader = true;
                 String engineVersion = getDllInfo("CrystalDecisions.CrystalReports.Engine", out useNewReportReader);
-                inputCheck = inputCheck && useNewReportReader;
+                useNETReader = useNETReader && useNewReportReader;
                 String clientDocVersion = getDllInfo("CrystalDecisions.ReportAppServer.ClientDoc", out useNewReportReader);
-                inputCheck = inputCheck && useNewReportReader;
+                useNETReader = useNETReader && useNewReportReader;
                 String datadefmodelVersion = getDllInfo("CrystalDecisions.ReportAppServer.DataDefModel", out useNewReportReader);
-                inputCheck = inputCheck && useNewReportReader;
+                useNETReader = useNETReader && useNewReportReader;
                 String reportdefmodelVersion = getDllInfo("CrystalDecisions.ReportAppServer.ReportDefModel", out useNewReportReader);
-                inputCheck = inputCheck && useNewReportReader;
+                useNETReader = useNETReader && useNewReportReader;
                 String sharedVersion = getDllInfo("CrystalDecisions.Shared", out useNewReportReader);
-                inputCheck = inputCheck && useNewReportReader;
+                useNETReader = useNETReader && useNewReportReader;
                 String controllerVersion = getDllInfo("CrystalDecisions.ReportAppServer.Controllers", out useNewReportReader);
-                inputCheck = inputCheck && useNewReportReader;
+                useNETReader = useNETReader && useNewReportReader;
                 String commonObjectVersion = getDllInfo("CrystalDecisions.ReportAppServer.CommonObjectModel", out useNewReportReader);
-                inputCheck = inputCheck && useNewReportReader;
+                useNETReader = useNETReader && useNewReportReader;
                 String cubeDefModelVersion = getDllInfo("CrystalDecisions.ReportAppServer.CubeDefModel", out useNewReportReader);
-                inputCheck = inputCheck && useNewReportReader;
+                useNETReader = useNETReader && useNewReportReader;
                 String commLayerVersion = getDllInfo("CrystalDecisions.ReportAppServer.CommLayer", out useNewReportReader);
-                inputCheck = inputCheck && useNewReportReader;
+                useNETReader = useNETReader && useNewReportReader;
 
-                daemon = inputCheck;
-                if (inputCheck)
+                daemon = useNETReader;
+                if (useNETReader)
                 {
                     checkAndWriteConfigXml(engineVersion, clientDocVersion, datadefmodelVersion, reportdefmodelVersion, sharedVersion, controllerVersion, commonObjectVersion, cubeDefModelVersion, commLayerVersion);
                     if (args.Length > 0 && args[0].ToLower().Equals("-init"))
